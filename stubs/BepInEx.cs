@@ -9,16 +9,10 @@ namespace BepInEx
     [AttributeUsage(AttributeTargets.Class)]
     public class BepInPlugin : Attribute
     {
-        public string GUID { get; }
+        /// <summary>The plug-in's name, which its log is written under.</summary>
         public string Name { get; }
-        public string Version { get; }
 
-        public BepInPlugin(string guid, string name, string version)
-        {
-            GUID = guid;
-            Name = name;
-            Version = version;
-        }
+        public BepInPlugin(string guid, string name, string version) => Name = name;
     }
 
     public abstract class BaseUnityPlugin : UnityEngine.MonoBehaviour
