@@ -66,7 +66,7 @@ public class SeparateFloatingClass : BaseUnityPlugin
         }
     }
 
-    private static readonly FieldInfo wallFloatThingField = AccessTools.Field(typeof(HeroController), "queuedWallJumpInterrupt");
+    private static readonly FieldInfo queuedWallJumpInterruptField = AccessTools.Field(typeof(HeroController), "queuedWallJumpInterrupt");
 
     private static float Floatingbuffer = 0.0f;
 
@@ -78,11 +78,11 @@ public class SeparateFloatingClass : BaseUnityPlugin
     {
         InputHandler inputHandler = (InputHandler)inputHandlerField.GetValue(hc);
 
-        var wallFloatThing = wallFloatThingField.GetValue(hc);
+        var queuedWallJumpInterrupt = queuedWallJumpInterruptField.GetValue(hc);
 
         object[] queueParameters = new object[] { true };
 
-        if (hc.acceptingInput && !hc.cState.floating && !(bool)wallFloatThing && !hc.wallLocked && Floatingbuffer <= 0)
+        if (hc.acceptingInput && !hc.cState.floating && !(bool)queuedWallJumpInterrupt && !hc.wallLocked && Floatingbuffer <= 0)
         {
             if (!hc.cState.jumping && !hc.cState.doubleJumping)
             {
