@@ -80,16 +80,13 @@ public class SeparateFloatingClass : BaseUnityPlugin
 
         var queuedWallJumpInterrupt = queuedWallJumpInterruptField.GetValue(hc);
 
-        object[] queueParameters = new object[] { true };
-
         if (hc.acceptingInput && !hc.cState.floating && !(bool)queuedWallJumpInterrupt && !hc.wallLocked && Floatingbuffer <= 0)
         {
             if (!hc.cState.jumping && !hc.cState.doubleJumping)
             {
                 if (inputHandler.inputActions.OpenInventoryQuests.WasPressed)
                 {
-                    bool fs = (bool)canFloatMethod.Invoke(hc, queueParameters);
-                    if (fs)
+                    if ((bool)canFloatMethod.Invoke(hc, new object[] { true }))
                     {
                         startFloatMethod.Invoke(hc, null);
                     }
@@ -98,8 +95,7 @@ public class SeparateFloatingClass : BaseUnityPlugin
                 {
                     if (inputHandler.inputActions.OpenInventoryQuests.IsPressed)
                     {
-                        bool fs = (bool)canFloatMethod.Invoke(hc, new object[] { true });
-                        if (fs)
+                        if ((bool)canFloatMethod.Invoke(hc, new object[] { true }))
                         {
                             startFloatMethod.Invoke(hc, null);
                         }
@@ -300,7 +296,6 @@ public class SeparateFloatingClass : BaseUnityPlugin
     [HarmonyPatch(typeof(HeroController), "LookForQueueInput")]
     static IEnumerable<CodeInstruction> TranspilerLookForQueueInput(IEnumerable<CodeInstruction> instructions)
     {
-        MethodInfo canFloatMethod = AccessTools.Method(typeof(HeroController), "CanFloat");
         FieldInfo regainControlJumpQueuedField = AccessTools.Field(typeof(HeroController), "regainControlJumpQueued");
         FieldInfo acceptingInputField = AccessTools.Field(typeof(HeroController), nameof(HeroController.acceptingInput));
 
@@ -328,7 +323,7 @@ public class SeparateFloatingClass : BaseUnityPlugin
                 else
                 {
                     yield return new CodeInstruction(OpCodes.Ldarg_0);
-                    yield return new CodeInstruction(new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(SeparateFloatingClass), nameof(FloatingButtonChecker))));
+                    yield return new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(SeparateFloatingClass), nameof(FloatingButtonChecker)));
                     injectedAlready = true;
                 }
             }
@@ -718,8 +713,7 @@ public class SeparateFloatingClass : BaseUnityPlugin
             return;
         }
         inputHandler.inputActions.QuickCast.ClearInputState();
-        AttackToolBinding value = attackToolBinding.Value;
-        if (!(bool)CanThrowToolMethod.Invoke(__instance, new object[] { willThrowTool, value, true}))
+        if (!(bool)CanThrowToolMethod.Invoke(__instance, new object[] { willThrowTool, attackToolBinding.Value, true}))
         {
             return;
         }
