@@ -231,7 +231,7 @@ public class SeparateFloatingClass : BaseUnityPlugin
     static bool TurnOffQuestsButton(HeroActions ia, ref InventoryPaneList.PaneTypes __result)
     {
         // if the quests button was pressed or released make sure the quests menue doesnt open
-        if (ia.OpenInventoryQuests.WasPressed || (bool)ia.SwipeInventoryQuests)
+        if (ia.OpenInventoryQuests.WasPressed || ia.SwipeInventoryQuests)
         {
             __result = (InventoryPaneList.PaneTypes)(-1);
             return false;
